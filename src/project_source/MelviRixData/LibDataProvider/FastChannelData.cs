@@ -431,6 +431,44 @@ namespace MelviRix.Data.Provider
         }
 
         /// <summary>
+        /// 获取全部数据的平均值
+        /// </summary>
+        /// <param name="dataNum">参与计算的数据个数</param>
+        /// <returns>平均值</returns>
+        public double GetAverage(out int dataNum)
+        {
+            return GetAverage(this.originNo, GetNextNo() - 1, out dataNum);
+        }
+
+        /// <summary>
+        /// 获取指定范围的平均值(无效数据不参与计算)
+        /// </summary>
+        /// <param name="start">起始数据序号</param>
+        /// <param name="end">终止数据序号</param>
+        /// <param name="dataNum">参与计算的数据个数</param>
+        /// <returns>平均值</returns>
+        public double GetAverage(long start, long end, out int dataNum)
+        {
+            double sum = 0;
+            dataNum = 0;
+            if (start <= end && dataList.Count > 0)
+            {
+                LimitDataNo(ref start);
+                LimitDataNo(ref end);
+
+                for (int i = (int)(start - originNo); i <= (int)(end - originNo); ++i)
+                {
+                    if (this.dataList[i] != illegalDataValue)
+                    {
+                        sum += CalcValue(this.dataList[i]);
+                        ++dataNum;
+                    }
+                }
+            }
+            return dataNum > 0 ? sum / dataNum : 0;
+        }
+
+        /// <summary>
         /// 获取数据列表
         /// </summary>
         /// <returns>数据列表</returns>
@@ -458,6 +496,15 @@ namespace MelviRix.Data.Provider
         }
 
         /// <summary>
+        /// 获取状态列表(不记录数据状态)
+        /// </summary>
+        /// <returns>null</returns>
+        public System.Collections.Generic.List<ushort> GetStatusList()
+        {
+            return null;
+        }
+
+        /// <summary>
         /// 获取扫描格式数据的尺寸
         /// </summary>
         /// <returns>Scan格式数据的尺寸</returns>
@@ -477,6 +524,42 @@ namespace MelviRix.Data.Provider
             UInt16 status;
             GetData(dataNo, out data, out status);
             return BitConverter.GetBytes((float)data);
+        }
+
+        /// <summary>
+        /// 从扫描格式数据添加一个数据点
+        /// </summary>
+        /// <param name="dataNo">序号</param>
+        /// <param name="buffer">扫描格式数据</param>
+        /// <param name="pos">数据点的位置(添加后移到下一个通道)</param>
+        public void AppendData(long dataNo, byte[] buffer, ref int pos)
+        {
+            float value = BitConverter.ToSingle(buffer, pos);
+            pos += GetScanSize();
+
+            this.AppendLackData(dataNo);
+            this.dataList.Add(CalcRawData(value));
+            this.UpdateStatistic(dataNo);
+        }
+
+        /// <summary>
+        /// 用扫描格式数据覆盖一个数据点
+        /// </summary>
+        /// <param name="dataNo">序号</param>
+        /// <param name="buffer">扫描格式数据</param>
+        /// <param name="pos">数据点的位置(覆盖后移到下一个通道)</param>
+        /// <returns>序号是否在数据范围内</returns>
+        public bool UpdateData(long dataNo, byte[] buffer, ref int pos)
+        {
+            float value = BitConverter.ToSingle(buffer, pos);
+            pos += GetScanSize();
+
+            int index = (int)(dataNo - this.originNo);
+            if (index < 0 || index >= this.dataList.Count)
+                return false;
+
+            this.dataList[index] = CalcRawData(value);
+            return true;
         }
 
         /// <summary>
@@ -507,6 +590,18 @@ namespace MelviRix.Data.Provider
                     this.dataList.Add(0);
                 }
             }
+        }
+
+        /// <summary>
+        /// 转换为扫描格式的数据(float数值, 无状态)
+        /// </summary>
+        /// <param name="value">数值</param>
+        /// <param name="status">数据状态(未使用)</param>
+        /// <param name="alarm">报警状态(未使用)</param>
+        /// <returns>扫描格式的数据</returns>
+        public byte[] ConvertToDataBuffer(double value, DataStatus status, byte alarm)
+        {
+            return BitConverter.GetBytes((float)value);
         }
 
         #endregion
@@ -685,6 +780,18 @@ namespace MelviRix.Data.Provider
                 value = (float)(rawData * this.scale + this.offset);
             }
             return value;
+        }
+
+        /// <summary>
+        /// 计算原始数据(CalcValue的逆运算)
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        private short CalcRawData(float value)
+        {
+            if (Single.IsNaN(value))
+                return illegalDataValue;
+            return (short)Math.Max(minDataValue, Math.Min(maxDataValue, Math.Round((value - this.offset) / this.scale)));
         }
 
         /// <summary>
