@@ -234,6 +234,7 @@ namespace MelviRix.Data.Provider
             long res = 0;
             if (GetAvailableCapacity() > 0)
             {
+                pos += scanSize;
                 scanDataBuffer.AppendData(
                     dataNo, dataBuffer, pos - scanSize);
                 scanDataBuffer.LimitDataNum();

@@ -327,7 +327,7 @@ namespace MelviRix.Data.Provider
 						mch.AppendData(mNextNo, dataList, statusList);
 					}
 					if (this.enableRedundancyScanBuf)
-						for (long dataNo = this.NextNo; dataNo < provider.NextNo; dataNo++)
+						for (long dataNo = this.scanDataBuffer.GetNextNo(); dataNo < provider.NextNo; dataNo++)
 						{
 							byte[] buf = provider.GetScanData(dataNo);
 							this.scanDataBuffer.AppendData(dataNo, buf, 0);

@@ -714,6 +714,8 @@ namespace MelviRix.Data.Provider
             long end = this.originNo + (endNo - this.originNo) / dataNumToCompress * dataNumToCompress - 1;
             if (end < endNo)
                 end += dataNumToCompress;
+            if (end > this.compressEndDataNo)
+                end = this.compressEndDataNo;
             int num = (int)(end - start + 1);
             int startNumCompressData = (int)((start - this.originNo) / dataNumToCompress);
             if (num / dataNumToCompress > 0)
@@ -741,6 +743,7 @@ namespace MelviRix.Data.Provider
                         else
                             this.compressDataMaxList[startNumCompressData] = Single.NaN;
 
+                        ++startNumCompressData;
                         minValue = maxDataValue;
                         maxValue = illegalDataValue;
 
