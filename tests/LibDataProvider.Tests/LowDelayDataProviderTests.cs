@@ -8,8 +8,6 @@ namespace MelviRix.Data.Provider.Tests
 {
     public class LowDelayDataProviderTests
     {
-        private const ushort Ok = 0;
-
         private static byte[] ScanAt(int n)
         {
             return Scan((ushort)(n % 3), (short)-n, Ok, (ushort)n, Ok, n * 1000, Ok, (uint)n * 7, Ok, n / 4f, Ok, -n / 8.0);

@@ -10,6 +10,11 @@ namespace MelviRix.Data.Provider.Tests
     /// </summary>
     internal static class TestData
     {
+        /// <summary>
+        /// A normal status word without alarm bits.
+        /// </summary>
+        public const ushort Ok = 0;
+
         public static readonly DateTime Origin = new DateTime(2026, 12, 10, 8, 0, 0);
 
         public static TagInfo Tag(int dataType, int decimalPoint = 0)

@@ -8,8 +8,6 @@ namespace MelviRix.Data.Provider.Tests
 {
     public class TransferDataProviderTests
     {
-        private const ushort Ok = 0;
-
         [Fact]
         public void J12_TransferKeepsScansAndALackScanMergesAsNodata()
         {
