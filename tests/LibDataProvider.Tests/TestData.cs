@@ -44,7 +44,6 @@ namespace MelviRix.Data.Provider.Tests
             uint u => BitConverter.GetBytes(u),
             float f => BitConverter.GetBytes(f),
             double d => BitConverter.GetBytes(d),
-            byte[] bytes => bytes,
             _ => throw new ArgumentException(part.GetType().Name),
         };
     }
