@@ -282,7 +282,7 @@ namespace MelviRix.Data.Provider
             while (pos < bufLen & res)
             {
                 pos += scanSize;
-                scanDataBuffer.UpdateData(dataNo, dataBuffer, pos - scanSize);
+                res = scanDataBuffer.UpdateData(dataNo, dataBuffer, pos - scanSize);
                 dataNo++;
             }
 

@@ -102,6 +102,16 @@ namespace MelviRix.Data.Provider
         }
 
         /// <summary>
+        /// 데이터 계약으로 복원된 후, 직렬화되지 않는 배리케이드 개체를 생성한다.
+        /// </summary>
+        /// <param name="context">직렬화 컨텍스트</param>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this.barricade = new Barricade();
+        }
+
+        /// <summary>
         /// 목차 인덱스가 동일한 채널의 객체를 변경한다.
         /// </summary>
         /// <param name="chIndex">채널 목차 인덱스</param>
@@ -266,7 +276,7 @@ namespace MelviRix.Data.Provider
 
             if (dataNo >= start && dataNo <= end)
             {
-                time = DataProviderHelper.AddInterval(this.OriginTime, this.Interval, (Int32)(dataNo - start));
+                time = DataProviderHelper.AddInterval(this.OriginTime, this.Interval, (Int32)(dataNo - this.OriginNo));
                 b = true;
             }
 

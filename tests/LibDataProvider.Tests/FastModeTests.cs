@@ -49,6 +49,16 @@ namespace MelviRix.Data.Provider.Tests
             provider.GetData(3000, 3500, out IDataProvider copy);
             Assert.Equal(501, copy.DataNum);
             Assert.Equal(provider.GetScanData(3200), copy.GetScanData(3200));
+
+            // a gap is left out of the statistics; channel 1 released alone, so the range and times follow both channels
+            provider.AppendData(3502, Scan(1f, 1f));
+            provider.GetAverage(1, 3500, 3502, out dataNum, out average);
+            Assert.Equal((2, -3.0), (dataNum, average));
+            provider.AppendData(1, 3503, new byte[2 * 6500]);
+            Assert.True(provider.GetTime(2000, out DateTime time));
+            Assert.Equal(Origin.AddSeconds(2000), time);
+            provider.GetMinMax(1, 0, 999, out min, out max, out DataStatus _, out byte _);
+            Assert.Equal((double.MaxValue, double.MinValue), (min, max));
         }
     }
 }

@@ -24,6 +24,7 @@ namespace MelviRix.Data.Provider.Tests
             IDataProvider sin = generator.GenerateData(WaveType.Sin, 2, true, false, 0, Origin, 400, -100, 100, 0.1);
             IDataProvider slope = generator.GenerateData(WaveType.Slope, new List<TagInfo> { Tag(0x0404), Tag(0x0002, 1) }, false, false, 5, Origin, 20, 0, 10, 1.0);
             IDataProvider abnormal = generator.GenerateAbnormalData(WaveType.Sin, Tags(0x0002, 0x0002), true, false, 0, Origin, 1600, -100, 100, 0.1);
+            IDataProvider ln = generator.GenerateData(WaveType.Ln, 1, false, false, 49990, Origin, 20, -100, 100, 0.1);
 
             Assert.Equal((2, 400, "V"), (sin.TagNum, sin.DataNum, sin.GetChannel(0).GetUnit()));
             Assert.Equal((0.0, 100.0, -100.0, 84.147), (Value(sin, 0, 0), Value(sin, 0, 90), Value(sin, 0, 270), Value(sin, 1, 0)));
@@ -33,6 +34,7 @@ namespace MelviRix.Data.Provider.Tests
             Assert.Equal((1, 8, 0), (high, low, other));
             Assert.Equal((5L, 25L), (slope.OriginNo, slope.NextNo));
             Assert.Equal((5.0, 8.0, 0.0), (Value(slope, 0, 5), Value(slope, 1, 5), Value(slope, 0, 10)));
+            Assert.Equal((100.0, -100.0), (Value(ln, 0, 49999), Value(ln, 0, 50000)));
             for (int n = 1; n <= 15; n++)
             {
                 abnormal.GetData(1, 100 * n + 49, out double _, out DataStatus status, out byte alarm);

@@ -17,6 +17,7 @@ namespace MelviRix.Data.Provider.Tests
         [InlineData(true, 1)]
         [InlineData(true, 3)]
         [InlineData(false, 3)]
+        [InlineData(true, 5)]
         public void J11_LowDelayGivesTheSameDataAndScansAsMemDataProvider(bool scanBuffer, int concurrentAppend)
         {
             var tags = Tags(0x0002, 0x0802, 0x0004, 0x0804, 0x0404, 0x0408);
@@ -28,6 +29,7 @@ namespace MelviRix.Data.Provider.Tests
                 Assert.Equal(600, provider.AppendData(0, Enumerable.Range(0, 600).SelectMany(ScanAt).ToArray()));
                 provider.AppendData(650, ScanAt(650));
                 Assert.True(provider.UpdataData(100, ScanAt(7).Concat(ScanAt(8)).ToArray()));
+                Assert.False(provider.UpdataData(provider.NextNo, ScanAt(9)));
             }
 
             Assert.Equal(mem.NextNo, low.NextNo);

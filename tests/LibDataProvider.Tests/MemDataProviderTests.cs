@@ -79,12 +79,13 @@ namespace MelviRix.Data.Provider.Tests
                 new ChannelInfo { type = (int)ChannelType.Float },
                 new ChannelInfo { type = (int)ChannelType.Double },
                 new ChannelInfo { type = (int)ChannelType.AnalogInput | (int)DataType.FLAG_STATUS_EXIST, no = 9 },
+                new ChannelInfo { type = (int)ChannelType.Float | (int)DataType.FLAG_STATUS_EXIST },
             };
 
             IDataProvider timed = DataProviderHelper.ConstructDataProvider(Origin, TimeSpan.FromMilliseconds(100), channels, 7);
             IDataProvider untimed = DataProviderHelper.ConstructDataProvider(channels, 0.5);
 
-            Assert.Equal(new[] { 0x1801, 0x0002, 0x0802, 0x0004, 0x0804, 0x0404, 0x0408, 0x0102 }, timed.Tags.Select(t => t.dataType));
+            Assert.Equal(new[] { 0x1801, 0x0002, 0x0802, 0x0004, 0x0804, 0x0404, 0x0408, 0x0102, 0x0504 }, timed.Tags.Select(t => t.dataType));
             Assert.Equal(9, timed.Tags[7].devChNo);
             Assert.Equal(channels.Count, timed.TagNum);
             Assert.Equal(7, timed.OriginNo);
@@ -170,6 +171,8 @@ namespace MelviRix.Data.Provider.Tests
                 Assert.Equal(plain.Max, max, 4);
                 Assert.Equal(DataStatus.Normal, status);
             }
+            provider.GetChannel(0).GetNormalMinMax(-50, -1, out double noMin, out double noMax, out DataStatus noStatus, out byte _);
+            Assert.Equal((double.MaxValue, double.MinValue, (DataStatus)0xAA), (noMin, noMax, noStatus));
             provider.GetMax(0, out long maxNo, out double maxValue);
             provider.GetMin(0, out long minNo, out double minValue);
             Assert.Equal((19.9, -20.0), (maxValue, minValue));
@@ -200,8 +203,9 @@ namespace MelviRix.Data.Provider.Tests
             Assert.Equal((26.5, 27.5), (min, max));
             provider.GetMinMax(0, 100, 299, out min, out max, out status, out byte _);
             Assert.True(min <= double.MinValue && max >= double.MaxValue);
+            Assert.Equal((DataStatus)0xCB, status);
             provider.GetMinMax(0, 245, 255, out min, out max, out status, out byte _);
-            Assert.Equal((24.5, double.MaxValue), (min, max));
+            Assert.Equal((24.5, double.MaxValue, DataStatus.PositiveInfinity), (min, max, status));
             provider.GetMinMax(0, 300, 404, out min, out max, out status, out byte _);
             Assert.Equal((30.0, 39.9), (min, Math.Round(max, 4)));
             provider.GetMinMax(0, 401, 404, out min, out max, out status, out byte _);
@@ -349,6 +353,19 @@ namespace MelviRix.Data.Provider.Tests
             AssertScansEqual(source, restored, 0, 249);
             Assert.Equal(source.Marks, restored.Marks);
             Assert.Equal(1, restored.Tags[0].channelInfo.decimalPoint);
+            Assert.Equal(1, restored.AppendData(250, Scan(Ok, (short)500, Ok, 1f)));
+            restored.GetMinMax(0, 50, 249, out double min, out double max, out DataStatus _, out byte _);
+            Assert.Equal((-5.0, 14.9), (min, Math.Round(max, 4)));
+
+            var fast = new MemDataProvider(Tags(0x0404), 0, Origin, 1.0, 10000, false, true);
+            fast.AppendData(0, Enumerable.Range(0, 2500).SelectMany(n => Scan((float)n)).ToArray());
+            var channelSerializer = new DataContractSerializer(typeof(FastChannelData));
+            using var channelStream = new MemoryStream();
+            channelSerializer.WriteObject(channelStream, fast.GetChannel(0));
+            channelStream.Position = 0;
+            var restoredChannel = (FastChannelData)channelSerializer.ReadObject(channelStream);
+            restoredChannel.GetMinMax(500, 2400, out min, out max, out DataStatus _, out byte _);
+            Assert.Equal((500.0, 2400.0), (min, max));
         }
     }
 }

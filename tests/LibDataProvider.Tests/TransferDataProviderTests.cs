@@ -38,6 +38,7 @@ namespace MelviRix.Data.Provider.Tests
             mem.GetData(1, 3, out double _, out status, out byte _);
             Assert.Equal(DataStatus.Nodata, status);
             Assert.Equal(a, mem.GetScanData(5));
+            Assert.False(transfer.UpdataData(6, a));
 
             long id = transfer.CreateBarricade();
             transfer.UpdateBarricade(id, 0);

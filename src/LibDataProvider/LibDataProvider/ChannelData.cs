@@ -144,6 +144,20 @@ namespace MelviRix.Data.Provider
             compressDataStatusList = new List<ushort>();
         }
 
+        /// <summary>
+        /// 데이터 계약으로 복원된 후, 직렬화되지 않는 압축 데이터를 다시 만듦
+        /// </summary>
+        /// <param name="context"></param>
+        [OnDeserialized()]
+        private void OnDeserialized(StreamingContext context)
+        {
+            compressEndDataNo = -1;
+            compressDataMinList = new List<float>();
+            compressDataMaxList = new List<float>();
+            compressDataStatusList = new List<ushort>();
+            CompressData();
+        }
+
         #region IChannel 구현
         /// <summary>
         /// Data상태(여기서는 채널이 속한 DataBuffer에 저장되는 Data들이 StatusInfo를 포함하는지 검사함)
@@ -543,7 +557,7 @@ namespace MelviRix.Data.Provider
             status = (DataStatus)(((byte)DataStatus.Nodata << 4) | (byte)DataStatus.Nodata);
             alarm = 0;
 
-            if (start <= end)
+            if (start <= end && end >= originNo)
             {
                 LimitDataNo(ref start);
                 LimitDataNo(ref end);
@@ -1282,8 +1296,8 @@ namespace MelviRix.Data.Provider
         {
             if ((min != DataStatus.Nodata) || (max != DataStatus.Nodata))
             {
-                min = DataStatus.Normal;
-                max = DataStatus.Normal;
+                min = (min == DataStatus.Nodata) ? DataStatus.Normal : min;
+                max = (max == DataStatus.Nodata) ? DataStatus.Normal : max;
             }
             status = (DataStatus)((byte)((byte)min << 4 | (byte)max));
         }
@@ -1332,9 +1346,9 @@ namespace MelviRix.Data.Provider
             {
                 minStatus = DataStatus.NegitiveInfinity;
             }
-            else if (minStatus == DataStatus.Nodata && newMinStatus == DataStatus.Nodata)
+            else if (minStatus == DataStatus.Nodata || newMinStatus == DataStatus.Nodata)
             {
-                minStatus = DataStatus.Nodata;
+                minStatus = (minStatus == DataStatus.Nodata) ? newMinStatus : minStatus;
             }
             else if ((byte)minStatus != (byte)DataStatus.Normal || (byte)newMinStatus != (byte)DataStatus.Normal)
             {
@@ -1349,9 +1363,9 @@ namespace MelviRix.Data.Provider
             {
                 maxStatus = DataStatus.PositiveInfinity;
             }
-            else if (maxStatus == DataStatus.Nodata && newMaxStatus == DataStatus.Nodata)
+            else if (maxStatus == DataStatus.Nodata || newMaxStatus == DataStatus.Nodata)
             {
-                maxStatus = DataStatus.Nodata;
+                maxStatus = (maxStatus == DataStatus.Nodata) ? newMaxStatus : maxStatus;
             }
             else if ((byte)maxStatus != (byte)DataStatus.Normal || (byte)newMaxStatus != (byte)DataStatus.Normal)
             {

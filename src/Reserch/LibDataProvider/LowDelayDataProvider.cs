@@ -39,7 +39,7 @@ namespace MelviRix.Data.Provider
 			int concurrentAppend = 1)
 			: base(tags, originNo, originTime, interval, maxDataNum, dataStatusExist, false)
 		{
-			if (!enableRedundancyScanBuf && concurrentCount <= 1)
+			if (!enableRedundancyScanBuf && concurrentAppend <= 1)
 				throw new NotSupportedException("You can use MemDataProvider instead.");
 
 			this.scanSize = 0;
@@ -63,8 +63,8 @@ namespace MelviRix.Data.Provider
 				int subTagNum = (tags.Count + concurrentCount - 1) / concurrentCount;
 				for (int i = 0; i < concurrentCount; i++)
 				{
-					this.concurrentTagIndex[i] = subTagNum * i;
-					this.concurrentTagNum[i] = Math.Min( subTagNum, tags.Count - subTagNum * i );
+					this.concurrentTagIndex[i] = Math.Min( subTagNum * i, tags.Count );
+					this.concurrentTagNum[i] = Math.Min( subTagNum, tags.Count - this.concurrentTagIndex[i] );
 					if (i == 0)
 						this.concurrentScanDataOffsets[i] = 0;
 					else
@@ -270,7 +270,8 @@ namespace MelviRix.Data.Provider
 						int scanDataOffset = concurrentScanDataOffsets[ci];
 						int subPos = pos + scanDataOffset;
 						for (int j = 0; j < subTagNum; j++)
-							this.GetChannel(tagBeginIndex + j).UpdateData(dataNo, dataBuffer, ref subPos);
+							if (!this.GetChannel(tagBeginIndex + j).UpdateData(dataNo, dataBuffer, ref subPos))
+								success = false;
 					});
 					pos += scanSize;
 				}

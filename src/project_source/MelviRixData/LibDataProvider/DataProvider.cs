@@ -346,7 +346,7 @@ namespace MelviRix.Data.Provider
             else if (waveType == WaveType.Ln)
             {
                 int maxDataValue = 50000;
-                dvalue = (max - min) * Math.Log((tagIndex * 3 + dataNo + 1) % maxDataValue, Math.E) / Math.Log(maxDataValue, Math.E) + min;
+                dvalue = (max - min) * Math.Log((tagIndex * 3 + dataNo) % maxDataValue + 1, Math.E) / Math.Log(maxDataValue, Math.E) + min;
             }
             return dvalue;
         }

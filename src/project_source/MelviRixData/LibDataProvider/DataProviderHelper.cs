@@ -215,7 +215,7 @@ namespace MelviRix.Data.Provider
         private static DataType ConvertTo(ChannelType chType)
         {
             DataType type = new DataType();
-            switch (chType)
+            switch ((ChannelType)((int)chType & ~(int)DataType.FLAG_STATUS_EXIST))
             {
                 case ChannelType.DigitalInput:
                     type = DataType.BCD;

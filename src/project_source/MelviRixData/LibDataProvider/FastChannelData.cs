@@ -40,6 +40,19 @@ namespace MelviRix.Data.Provider
         }
 
         /// <summary>
+        /// 数据契约反序列化后，重建未序列化的压缩数据
+        /// </summary>
+        /// <param name="context">序列化上下文</param>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this.compressEndDataNo = this.originNo - 1;
+            this.compressDataMinList = new System.Collections.Generic.List<float>();
+            this.compressDataMaxList = new System.Collections.Generic.List<float>();
+            CompressData();
+        }
+
+        /// <summary>
         /// 获取float型列表格式的整个通道数据
         /// </summary>
         /// <returns>float型列表格式的整个通道数据</returns>
@@ -48,7 +61,7 @@ namespace MelviRix.Data.Provider
             System.Collections.Generic.List<float> fDataList = new System.Collections.Generic.List<float>(dataList.Count);
             dataList.ForEach(d =>
             {
-                fDataList.Add((float)(d * this.scale + this.offset));
+                fDataList.Add(CalcValue(d));
             });
             return fDataList;
         }
@@ -315,7 +328,7 @@ namespace MelviRix.Data.Provider
             status = DataStatus.RecentValue;
             alarm = 0;
 
-            if (start <= end && dataList.Count > 0)
+            if (start <= end && end >= this.originNo && dataList.Count > 0)
             {
                 LimitDataNo(ref start);
                 LimitDataNo(ref end);
@@ -451,7 +464,7 @@ namespace MelviRix.Data.Provider
         {
             double sum = 0;
             dataNum = 0;
-            if (start <= end && dataList.Count > 0)
+            if (start <= end && end >= this.originNo && dataList.Count > 0)
             {
                 LimitDataNo(ref start);
                 LimitDataNo(ref end);
@@ -587,7 +600,7 @@ namespace MelviRix.Data.Provider
                 int reNum = (int)(dataNo - no);
                 while (reNum-- > 0)
                 {
-                    this.dataList.Add(0);
+                    this.dataList.Add(illegalDataValue);
                 }
             }
         }
