@@ -162,7 +162,7 @@ namespace MelviRix.Data.Provider
             if (DataNum > 0 && Interval > 0)
             {
                 dataNo = OriginNo + (long)Math.Round(
-                    ((double)(time - OriginTime).TotalSeconds) / Interval);
+                    (time - OriginTime).TotalSeconds / Interval);
 
                 long start;
                 long end;
@@ -210,7 +210,6 @@ namespace MelviRix.Data.Provider
             long availableCapacity = GetAvailableCapacity();
             int pos = 0;
             int bufLen = dataBuffer.Length;
-            long num = Math.Min(dataBuffer.Length / scanSize, availableCapacity);
             while (pos < bufLen && availableCapacity > 0)
             {
                 pos += scanSize;
@@ -298,9 +297,7 @@ namespace MelviRix.Data.Provider
                     provider.OriginNo, provider.OriginTime, provider.Interval);
             }
 
-            int scanSize1 = provider.GetScanSize();
-            int scanSize2 = GetScanSize();
-            if (scanSize1 == scanSize2)
+            if (provider.GetScanSize() == GetScanSize())
             {
                 //スキャンデータのサイズが一致している場合(通常はこのパターン)。
                 //dataNoは必ずデータが終了した次の番号。
@@ -525,54 +522,54 @@ namespace MelviRix.Data.Provider
             {
                 IChannel channel = null;
                 int type = tagInfo.dataType;
-                if ((type & 6145) != 6145)
+                if ((type & 0x1801) != 0x1801)
                 {
                     //配列ビットが入っていたら、代配列以外の処理では無視する。
-                    type = type & ~4096;
+                    type = type & ~0x1000;
                 }
-                if (type == 6145)
+                if (type == (int)BuildinType.Bool)
                 {
                     channel = new MetadataChannel<byte>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 2
-                    || type == 258)
+                else if (type == (int)BuildinType.Short
+                    || type == (int)OpcDaBuildinType.Int16)
                 {
                     channel = new MetadataChannel<short>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 2050
-                    || type == 2306)
+                else if (type == (int)BuildinType.UShort
+                    || type == (int)OpcDaBuildinType.UInt16)
                 {
                     channel = new MetadataChannel<ushort>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 4
-                    || type == 260)
+                else if (type == (int)BuildinType.Int
+                    || type == (int)OpcDaBuildinType.Int32)
                 {
                     channel = new MetadataChannel<int>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 2052
-                    || type == 2308)
+                else if (type == (int)BuildinType.UInt
+                    || type == (int)OpcDaBuildinType.UInt32)
                 {
                     channel = new MetadataChannel<uint>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 1028
-                    || type == 1284)
+                else if (type == (int)BuildinType.Float
+                    || type == (int)OpcDaBuildinType.Float)
                 {
                     channel = new MetadataChannel<float>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 1028
-                    || type == 1540)
+                else if (type == (int)BuildinType.Float
+                    || type == (int)SiemensBuildinType.Float)
                 {
                     channel = new MetadataChannel<float>(
                         tagInfo, dataStatusExist);
                 }
-                else if (type == 1032
-                    || type == 1288)
+                else if (type == (int)BuildinType.Double
+                    || type == (int)OpcDaBuildinType.Double)
                 {
                     channel = new MetadataChannel<double>(
                         tagInfo, dataStatusExist);
