@@ -1460,7 +1460,7 @@ namespace MelviRix.Data.Provider
 
             double shiptedData = data;
 
-            if (type == 0x02 || type == 0x0802 || type == 0x04 || type == 0x0804)
+            if (type == (int)BuildinType.Short || type == (int)BuildinType.UShort || type == (int)BuildinType.Int || type == (int)BuildinType.UInt)
             {
                 if (dp > 0)
                 {
@@ -1491,7 +1491,7 @@ namespace MelviRix.Data.Provider
 
             double shiptedData = data;
 
-            if (type == 0x02 || type == 0x0802 || type == 0x04 || type == 0x0804)
+            if (type == (int)BuildinType.Short || type == (int)BuildinType.UShort || type == (int)BuildinType.Int || type == (int)BuildinType.UInt)
             {
                 if (dp > 0)
                 {
@@ -1519,31 +1519,31 @@ namespace MelviRix.Data.Provider
                 type &= ~0x1000;
             }
 
-            if (type == 0x1801)     // bit
+            if (type == (int)BuildinType.Bool)     // bit
             {
                 result = (T)(object)(buffer[pos] > 0 ? (byte)1 : (byte)0);
             }
-            else if (type == 0x02 || type == 0x0102)    // short
+            else if (type == (int)BuildinType.Short || type == (int)OpcDaBuildinType.Int16)    // short
             {
                 result = (T)(object)BitConverter.ToInt16(buffer, pos);
             }
-            else if (type == 0x0802 || type == 0x0902)    // ushort
+            else if (type == (int)BuildinType.UShort || type == (int)OpcDaBuildinType.UInt16)    // ushort
             {
                 result = (T)(object)BitConverter.ToUInt16(buffer, pos);
             }
-            else if (type == 0x04 || type == 0x0104)    // int
+            else if (type == (int)BuildinType.Int || type == (int)OpcDaBuildinType.Int32)    // int
             {
                 result = (T)(object)BitConverter.ToInt32(buffer, pos);
             }
-            else if (type == 0x0804 || type == 0x0904)    // uint
+            else if (type == (int)BuildinType.UInt || type == (int)OpcDaBuildinType.UInt32)    // uint
             {
                 result = (T)(object)BitConverter.ToUInt32(buffer, pos);
             }
-            else if (type == 0x0404 || type == 0x0504 || type == 0x0604)    // float
+            else if (type == (int)BuildinType.Float || type == (int)OpcDaBuildinType.Float || type == (int)SiemensBuildinType.Float)    // float
             {
                 result = (T)(object)BitConverter.ToSingle(buffer, pos);
             }
-            else if (type == 0x0408 || type == 0x0508)    // double
+            else if (type == (int)BuildinType.Double || type == (int)OpcDaBuildinType.Double)    // double
             {
                 result = (T)(object)BitConverter.ToDouble(buffer, pos);
             }
@@ -1686,36 +1686,36 @@ namespace MelviRix.Data.Provider
 
             ///////////
             // 값에 대한 처리
-            if (type == 0x1801)     // bit
+            if (type == (int)BuildinType.Bool)     // bit
             {
                 retBuf[posStatus] = (byte)Math.Round(dvalue);
             }
-            else if (type == 0x02 || type == 0x0102)    // short
+            else if (type == (int)BuildinType.Short || type == (int)OpcDaBuildinType.Int16)    // short
             {
                 byte[] temp = BitConverter.GetBytes((Int16)Math.Round(dvalue));
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);
             }
-            else if (type == 0x0802 || type == 0x0902)    // ushort
+            else if (type == (int)BuildinType.UShort || type == (int)OpcDaBuildinType.UInt16)    // ushort
             {
                 byte[] temp = BitConverter.GetBytes((UInt16)Math.Round(dvalue));
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);
             }
-            else if (type == 0x04 || type == 0x0104)    // int
+            else if (type == (int)BuildinType.Int || type == (int)OpcDaBuildinType.Int32)    // int
             {
                 byte[] temp = BitConverter.GetBytes((Int32)Math.Round(dvalue));
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);
             }
-            else if (type == 0x0804 || type == 0x0904)    // uint
+            else if (type == (int)BuildinType.UInt || type == (int)OpcDaBuildinType.UInt32)    // uint
             {
                 byte[] temp = BitConverter.GetBytes((UInt32)Math.Round(dvalue));
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);
             }
-            else if (type == 0x0404 || type == 0x0504 || type == 0x0604)    // float
+            else if (type == (int)BuildinType.Float || type == (int)OpcDaBuildinType.Float || type == (int)SiemensBuildinType.Float)    // float
             {
                 byte[] temp = BitConverter.GetBytes((Single)dvalue);
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);
             }
-            else if (type == 0x0408 || type == 0x0508)    // double
+            else if (type == (int)BuildinType.Double || type == (int)OpcDaBuildinType.Double)    // double
             {
                 byte[] temp = BitConverter.GetBytes(dvalue);
                 Array.Copy(temp, 0, retBuf, posStatus, temp.Length);

@@ -991,35 +991,35 @@ namespace MelviRix.Data.Provider
                         originDataType = originDataType & ~0x1000;
                     }
 
-                    if (originDataType == 0x1801)
+                    if (originDataType == (int)BuildinType.Bool)
                     {
                         channel = new ChannelData<byte>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0002 || originDataType == 0x0102)
+                    else if (originDataType == (int)BuildinType.Short || originDataType == (int)OpcDaBuildinType.Int16)
                     {
                         channel = new ChannelData<Int16>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0802 || originDataType == 0x0902)
+                    else if (originDataType == (int)BuildinType.UShort || originDataType == (int)OpcDaBuildinType.UInt16)
                     {
                         channel = new ChannelData<UInt16>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0004 || originDataType == 0x0104)
+                    else if (originDataType == (int)BuildinType.Int || originDataType == (int)OpcDaBuildinType.Int32)
                     {
                         channel = new ChannelData<Int32>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0804 || originDataType == 0x0904)
+                    else if (originDataType == (int)BuildinType.UInt || originDataType == (int)OpcDaBuildinType.UInt32)
                     {
                         channel = new ChannelData<UInt32>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0404 || originDataType == 0x0504)
+                    else if (originDataType == (int)BuildinType.Float || originDataType == (int)OpcDaBuildinType.Float)
                     {
                         channel = new ChannelData<float>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0404 || originDataType == 0x0604)
+                    else if (originDataType == (int)BuildinType.Float || originDataType == (int)SiemensBuildinType.Float)
                     {
                         channel = new ChannelData<float>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
-                    else if (originDataType == 0x0408 || originDataType == 0x0508)
+                    else if (originDataType == (int)BuildinType.Double || originDataType == (int)OpcDaBuildinType.Double)
                     {
                         channel = new ChannelData<double>(t, originNo, originTime, interval, maxDataNum, dataStatusExist);
                     }
