@@ -89,7 +89,7 @@ namespace MelviRix.Data.Provider
         private long maxValueDataNo = -1;
 
         /// <summary>
-        /// 압축이 최종 완료된 데이터의 番호
+        /// 압축이 최종 완료된 데이터의 번호
         /// </summary>
         private long compressEndDataNo = -1;
 
@@ -513,9 +513,9 @@ namespace MelviRix.Data.Provider
                     //압출 데이터 계산
                     for (int compressedDataIndex = compressedDataIndexMin; compressedDataIndex <= compressedDataIndexMax; compressedDataIndex++)
                     {
-                        DataStatus compressMinStatus = (DataStatus)(byte)((compressDataStatusList[compressedDataIndex]) >> 8);
-                        byte preStatusIndex = (byte)((byte)compressMinStatus << 4);
-                        DataStatus compressMaxStatus = (DataStatus)((byte)compressMinStatus & 0x0f);
+                        DataStatus compressStatus = (DataStatus)(byte)((compressDataStatusList[compressedDataIndex]) >> 8);
+                        byte preStatusIndex = (byte)((byte)compressStatus << 4);
+                        DataStatus compressMaxStatus = (DataStatus)((byte)compressStatus & 0x0f);
 
                         if ((preStatusIndex != (byte)DataStatus.Nodata) && (compressMaxStatus != DataStatus.Nodata))
                         {
@@ -530,7 +530,7 @@ namespace MelviRix.Data.Provider
                             }
                         }
 
-                        MergeStatus(ref status, compressMinStatus);
+                        MergeStatus(ref status, compressStatus);
 
                         byte alarmByte = (byte)((compressDataStatusList[compressedDataIndex]) & 0x00ff);
                         alarm = (byte)(alarm | alarmByte);
@@ -831,10 +831,10 @@ namespace MelviRix.Data.Provider
             if (dataNo > next)
             {
                 T nilValue = new T();
-                ushort nilStatus = 0x0A00;
+                ushort nilStatus = (ushort)((byte)DataStatus.Nodata << 8);
 
                 int lackDataCount = (int)(dataNo - next);
-                if (lackDataCount < maxDataNum + ChannelData<T>.dataNumToCompress)
+                if (lackDataCount < maxDataNum + dataNumToCompress)
                 {
                     while (lackDataCount-- > 0)
                     {
@@ -850,7 +850,7 @@ namespace MelviRix.Data.Provider
                 // 만약 비정상 상황으로 인해 너무 많은 Data가 누락되면(예를 들어 1개 추가해야 될 상황에서 수백만개가 추가되어야 된다면) Shortcut 적용
                 // 이전에 가장 많이 사용할 최대 Data수 만큼만 앞쪽에 Append 하도록 directive 처리
                 // 버퍼에는 최대 수 만큼만 읽어 들이도록 제한하기에 처음에 읽어 들인 버퍼는 이 분기를 거치지 않기 때문
-                long newNo = originNo + (dataNo - originNo) / ChannelData<T>.dataNumToCompress * ChannelData<T>.dataNumToCompress - maxDataNum;
+                long newNo = originNo + (dataNo - originNo) / dataNumToCompress * dataNumToCompress - maxDataNum;
                 DateTime newTime = DataProviderHelper.AddInterval(originTime, this.interval, (int)(newNo - originNo));
 
                 dataList.Clear();
@@ -896,10 +896,10 @@ namespace MelviRix.Data.Provider
                 RemoveData(removeNum);
             }
 
-            if (removeNum >= ChannelData<T>.dataNumToCompress)
+            if (removeNum >= dataNumToCompress)
             {
 
-                int compressDataNumToRemove = removeNum / ChannelData<T>.dataNumToCompress;
+                int compressDataNumToRemove = removeNum / dataNumToCompress;
                 if (compressDataNumToRemove > 0)
                 {
                     compressDataMaxList.RemoveRange(0, compressDataNumToRemove);
@@ -958,10 +958,10 @@ namespace MelviRix.Data.Provider
             }
 
             long lastNo = GetNextNo() - 1;
-            for (long dataNo = startNo; dataNo <= lastNo; dataNo += ChannelData<T>.dataNumToCompress)
+            for (long dataNo = startNo; dataNo <= lastNo; dataNo += dataNumToCompress)
             {
                 long start = dataNo;
-                long end = dataNo + ChannelData<T>.dataNumToCompress - 1;
+                long end = dataNo + dataNumToCompress - 1;
                 if (end <= lastNo)
                 {
                     double tempMinData;
@@ -974,8 +974,8 @@ namespace MelviRix.Data.Provider
 
                     if ((tempMinStatus != DataStatus.Nodata) && (tempMaxStatus != DataStatus.Nodata))
                     {
-                        min = TransDoubleDataByStatus((DataStatus)tempMinStatus, tempMinData);
-                        max = TransDoubleDataByStatus((DataStatus)tempMaxStatus, tempMaxData);
+                        min = TransDoubleDataByStatus(tempMinStatus, tempMinData);
+                        max = TransDoubleDataByStatus(tempMaxStatus, tempMaxData);
                     }
 
                     MergeMinMaxStatus(tempMinStatus, tempMaxStatus, ref compressStatus);
@@ -1005,22 +1005,21 @@ namespace MelviRix.Data.Provider
             byte tmpalarm = 0;
             int tmpMergeStatus = 0;
 
-            long dateNoMin = originNo + (startNo - originNo) / ChannelData<T>.dataNumToCompress * ChannelData<T>.dataNumToCompress;
+            long dataNoMin = originNo + (startNo - originNo) / dataNumToCompress * dataNumToCompress;
 
-            long tmpDataNoMax = originNo + (endNo - originNo) / ChannelData<T>.dataNumToCompress * ChannelData<T>.dataNumToCompress - 1;
-            long dateNoMax = tmpDataNoMax;
+            long dataNoMax = originNo + (endNo - originNo) / dataNumToCompress * dataNumToCompress - 1;
 
-            if (tmpDataNoMax < endNo)
+            if (dataNoMax < endNo)
             {
-                dateNoMax += ChannelData<T>.dataNumToCompress;
+                dataNoMax += dataNumToCompress;
             }
-            for (long dataNo = dateNoMin; dataNo <= dateNoMax; dataNo += ChannelData<T>.dataNumToCompress)
+            for (long dataNo = dataNoMin; dataNo <= dataNoMax; dataNo += dataNumToCompress)
             {
                 long start = dataNo;
-                long end = dataNo + ChannelData<T>.dataNumToCompress - 1;
-                int index = (int)((start - this.originNo) / ChannelData<T>.dataNumToCompress);
+                long end = dataNo + dataNumToCompress - 1;
+                int index = (int)((start - this.originNo) / dataNumToCompress);
 
-                if (end <= dateNoMax)
+                if (end <= dataNoMax)
                 {
                     DataStatus tempMinStatus, tempMaxStatus;
                     double tempMinData, tempMaxData;
@@ -1028,8 +1027,8 @@ namespace MelviRix.Data.Provider
 
                     if ((tempMinStatus != DataStatus.Nodata) && (tempMaxStatus != DataStatus.Nodata))
                     {
-                        min = TransDoubleDataByStatus((DataStatus)tempMinStatus, tempMinData);
-                        max = TransDoubleDataByStatus((DataStatus)tempMaxStatus, tempMaxData);
+                        min = TransDoubleDataByStatus(tempMinStatus, tempMinData);
+                        max = TransDoubleDataByStatus(tempMaxStatus, tempMaxData);
                     }
 
                     MergeMinMaxStatus(tempMinStatus, tempMaxStatus, ref compressStatus);
@@ -1181,7 +1180,7 @@ namespace MelviRix.Data.Provider
 
                 if (dataStatus == DataStatus.Normal || dataStatus == DataStatus.PositiveInfinity || dataStatus == DataStatus.NegitiveInfinity)
                 {
-                    if ((byte)dataStatus == (byte)DataStatus.Normal)
+                    if (dataStatus == DataStatus.Normal)
                     {
                         min = min < data ? min : data;
                         max = max > data ? max : data;
@@ -1196,7 +1195,7 @@ namespace MelviRix.Data.Provider
                     {
                         minStatus = DataStatus.NegitiveInfinity;
                     }
-                    else if ((byte)dataStatus == (byte)DataStatus.Normal)
+                    else if (dataStatus == DataStatus.Normal)
                     {
                         if (minStatus == DataStatus.Nodata)
                         {
@@ -1250,7 +1249,7 @@ namespace MelviRix.Data.Provider
                 byte alarm = 0;
                 GetData(dataNo, out data, out status, out alarm);
 
-                if ((byte)status == (byte)DataStatus.Normal)
+                if (status == DataStatus.Normal)
                 {
                     min = min < data ? min : data;
                     max = max > data ? max : data;
@@ -1350,7 +1349,7 @@ namespace MelviRix.Data.Provider
             {
                 minStatus = (minStatus == DataStatus.Nodata) ? newMinStatus : minStatus;
             }
-            else if ((byte)minStatus != (byte)DataStatus.Normal || (byte)newMinStatus != (byte)DataStatus.Normal)
+            else if (minStatus != DataStatus.Normal || newMinStatus != DataStatus.Normal)
             {
                 minStatus = DataStatus.Nonetiquette;
             }
@@ -1367,7 +1366,7 @@ namespace MelviRix.Data.Provider
             {
                 maxStatus = (maxStatus == DataStatus.Nodata) ? newMaxStatus : maxStatus;
             }
-            else if ((byte)maxStatus != (byte)DataStatus.Normal || (byte)newMaxStatus != (byte)DataStatus.Normal)
+            else if (maxStatus != DataStatus.Normal || newMaxStatus != DataStatus.Normal)
             {
                 maxStatus = DataStatus.Nonetiquette;
             }
@@ -1458,17 +1457,17 @@ namespace MelviRix.Data.Provider
             }
             type &= ~0x100;
 
-            double shiptedData = data;
+            double shiftedData = data;
 
             if (type == (int)BuildinType.Short || type == (int)BuildinType.UShort || type == (int)BuildinType.Int || type == (int)BuildinType.UInt)
             {
                 if (dp > 0)
                 {
-                    shiptedData = ChannelData<T>.TransDeciPos(data, dp);
+                    shiftedData = TransDeciPos(data, dp);
                 }
             }
 
-            return shiptedData;
+            return shiftedData;
         }
 
         /// <summary>
@@ -1489,17 +1488,17 @@ namespace MelviRix.Data.Provider
             }
             type &= ~0x100;
 
-            double shiptedData = data;
+            double shiftedData = data;
 
             if (type == (int)BuildinType.Short || type == (int)BuildinType.UShort || type == (int)BuildinType.Int || type == (int)BuildinType.UInt)
             {
                 if (dp > 0)
                 {
-                    shiptedData = ChannelData<T>.RetransDeciPos(data, dp);
+                    shiftedData = RetransDeciPos(data, dp);
                 }
             }
 
-            return shiptedData;
+            return shiftedData;
         }
 
         /// <summary>
@@ -1620,7 +1619,7 @@ namespace MelviRix.Data.Provider
                     status = (DataStatus)(byte)(statusList[i] >> 8);
                 }
 
-                if ((byte)status == (byte)DataStatus.Normal)
+                if (status == DataStatus.Normal)
                 {
                     double value = TransDataByDeciPos(GetValue(i));
 
