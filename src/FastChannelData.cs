@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MelviRix.Data.Core;
 
@@ -20,10 +21,10 @@ namespace MelviRix.Data.Provider
         /// <param name="maxDataNum">最大数据条数</param>
         public FastChannelData(TagInfo tagInfo, long originNo, DateTime originTime, double interval, int maxDataNum)
         {
-            this.dataList = new System.Collections.Generic.List<short>();
+            this.dataList = new List<short>();
             this.compressEndDataNo = originNo - 1;
-            this.compressDataMinList = new System.Collections.Generic.List<float>();
-            this.compressDataMaxList = new System.Collections.Generic.List<float>();
+            this.compressDataMinList = new List<float>();
+            this.compressDataMaxList = new List<float>();
             this.minValue = maxDataValue;
             this.maxValue = illegalDataValue;
 
@@ -47,8 +48,8 @@ namespace MelviRix.Data.Provider
         private void OnDeserialized(StreamingContext context)
         {
             this.compressEndDataNo = this.originNo - 1;
-            this.compressDataMinList = new System.Collections.Generic.List<float>();
-            this.compressDataMaxList = new System.Collections.Generic.List<float>();
+            this.compressDataMinList = new List<float>();
+            this.compressDataMaxList = new List<float>();
             CompressData();
         }
 
@@ -56,9 +57,9 @@ namespace MelviRix.Data.Provider
         /// 获取float型列表格式的整个通道数据
         /// </summary>
         /// <returns>float型列表格式的整个通道数据</returns>
-        public System.Collections.Generic.List<float> GetFloatDataList()
+        public List<float> GetFloatDataList()
         {
-            System.Collections.Generic.List<float> fDataList = new System.Collections.Generic.List<float>(dataList.Count);
+            List<float> fDataList = new List<float>(dataList.Count);
             dataList.ForEach(d =>
             {
                 fDataList.Add(CalcValue(d));
@@ -246,11 +247,10 @@ namespace MelviRix.Data.Provider
             alarm = 0;
             if (dataList.Count > 0)
             {
-                long pOriginNo = originNo;
-                long pEndNo = this.originNo + dataList.Count - 1;
-                if (no >= pOriginNo && no <= pEndNo)
+                long endNo = this.originNo + dataList.Count - 1;
+                if (no >= originNo && no <= endNo)
                 {
-                    int pos = (int)(no - pOriginNo);
+                    int pos = (int)(no - originNo);
                     data = CalcValue(this.dataList[pos]);
                     status = DataStatus.RecentValue;
                     alarm = 0;
@@ -270,11 +270,10 @@ namespace MelviRix.Data.Provider
             status = 768;
             if (dataList.Count > 0)
             {
-                long pOriginNo = originNo;
-                long pEndNo = this.originNo + dataList.Count - 1;
-                if (no >= pOriginNo && no <= pEndNo)
+                long endNo = this.originNo + dataList.Count - 1;
+                if (no >= originNo && no <= endNo)
                 {
-                    int pos = (int)(no - pOriginNo);
+                    int pos = (int)(no - originNo);
                     data = CalcValue(this.dataList[pos]);
                     status = 0;
                 }
@@ -333,15 +332,15 @@ namespace MelviRix.Data.Provider
                 LimitDataNo(ref start);
                 LimitDataNo(ref end);
 
-                int startNo = (int)(start - originNo);
-                int endNo = (int)(end - originNo);
+                int startPos = (int)(start - originNo);
+                int endPos = (int)(end - originNo);
 
-                int startIndex = startNo / dataNumToCompress;
-                int endIndex = endNo / dataNumToCompress; 
+                int startIndex = startPos / dataNumToCompress;
+                int endIndex = endPos / dataNumToCompress; 
 
                 if ((compressDataMinList.Count <= 0) || (compressDataMaxList.Count <= 0) || ((endIndex - startIndex) < 1))
                 {
-                    for (int i = startNo; i <= endNo; ++i)
+                    for (int i = startPos; i <= endPos; ++i)
                     {
                         double value = CalcValue(this.dataList[i]);
                         if (value < min)
@@ -352,7 +351,7 @@ namespace MelviRix.Data.Provider
                 }
                 else
                 {
-                    int tailStart = startNo;
+                    int tailStart = startPos;
                     int tailEnd = (startIndex + 1) * dataNumToCompress;
                     if (tailStart % dataNumToCompress != 0)
                     {
@@ -368,7 +367,7 @@ namespace MelviRix.Data.Provider
                     }
 
                     int headStart = endIndex * dataNumToCompress;
-                    int headEnd = endNo;
+                    int headEnd = endPos;
                     if ((headEnd + 1) % dataNumToCompress != 0)
                     {
                         for (int i = headStart; i <= headEnd; ++i)
@@ -512,7 +511,7 @@ namespace MelviRix.Data.Provider
         /// 获取状态列表(不记录数据状态)
         /// </summary>
         /// <returns>null</returns>
-        public System.Collections.Generic.List<ushort> GetStatusList()
+        public List<ushort> GetStatusList()
         {
             return null;
         }
@@ -581,10 +580,10 @@ namespace MelviRix.Data.Provider
         /// <param name="dataNo">开始序号</param>
         /// <param name="dataList">数据值</param>
         /// <param name="statusList">数据状态(未使用)</param>
-        public void AppendData(long dataNo, object dataList, System.Collections.Generic.List<ushort> statusList)
+        public void AppendData(long dataNo, object dataList, List<ushort> statusList)
         {
             this.AppendLackData(dataNo);
-            this.dataList.AddRange((System.Collections.Generic.List<short>)dataList);
+            this.dataList.AddRange((List<short>)dataList);
             this.UpdateStatistic(dataNo);
         }
 
@@ -873,7 +872,7 @@ namespace MelviRix.Data.Provider
         /// 数据
         /// </summary>
         [DataMember]
-        System.Collections.Generic.List<short> dataList;
+        List<short> dataList;
 
         [DataMember]
         short minValue;
@@ -923,11 +922,11 @@ namespace MelviRix.Data.Provider
         /// <summary>
         /// 压缩后的极小值
         /// </summary>
-        private System.Collections.Generic.List<float> compressDataMinList;
+        private List<float> compressDataMinList;
         /// <summary>
         /// 压缩后的极大值
         /// </summary>
-        private System.Collections.Generic.List<float> compressDataMaxList;
+        private List<float> compressDataMaxList;
 
         /// <summary>
         /// 无效数据的缺省值
