@@ -239,11 +239,11 @@ namespace MelviRix.Data.Provider
         /// <returns>byte[]</returns>
         private byte[] GetScanData(int dataType, bool dataStatusExist, int deciPos, double dvalue, ushort status)
         {
-            int nByts = (dataType & 0xFF);
+            int nBytes = (dataType & 0xFF);
             if (dataStatusExist)
-                nByts += 2;
+                nBytes += 2;
 
-            byte[] valueBuffer = new byte[nByts];
+            byte[] valueBuffer = new byte[nBytes];
             int valuePos = 0;
 
             // 扫描数据状态
@@ -286,7 +286,7 @@ namespace MelviRix.Data.Provider
             }
             else if (dataType == (int)DataType.DOUBLE)
             {
-                byte[] temp = BitConverter.GetBytes((double)dvalue);
+                byte[] temp = BitConverter.GetBytes(dvalue);
                 Array.Copy(temp, 0, valueBuffer, valuePos, temp.Length);
             }
             return valueBuffer;

@@ -187,19 +187,19 @@ namespace MelviRix.Data.Provider
 				}
 			}
 			else
-				for (int unusedDataLength = 0; unusedDataLength < dataLength && availCap > 0; availCap--)
+				for (int pos = 0; pos < dataLength && availCap > 0; availCap--)
 				{
 					for (int tagIndex = 0; tagIndex < TagNum; tagIndex++)
 					{
 						//combine data
 						var ch = this.GetChannel(tagIndex);
-						ch.AppendData(dataNo, dataBuffer, ref unusedDataLength);
+						ch.AppendData(dataNo, dataBuffer, ref pos);
 						//stop previous data compress
 						ch.CompressData();
 						ch.LimitDataNum();
 					}
 					if (enableRedundancyScanBuf)
-						this.scanDataBuffer.AppendData(dataNo, dataBuffer, unusedDataLength - this.scanSize);
+						this.scanDataBuffer.AppendData(dataNo, dataBuffer, pos - this.scanSize);
 					dataNo++;
 					addNum++;
 				}

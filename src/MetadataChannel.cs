@@ -397,7 +397,7 @@ namespace MelviRix.Data.Provider
 			int pos = 0;
 			if (DataStatusExist)
 			{
-				byte[] s = BitConverter.GetBytes((UInt16)status);//Buildin.Data→byte[]
+				byte[] s = BitConverter.GetBytes(status);//Buildin.Data→byte[]
 				int len = sizeof(UInt16);
 				Array.Copy(s, buffer, len);//byte[] → byte[]
 				pos += len;
