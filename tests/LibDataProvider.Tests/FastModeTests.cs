@@ -9,7 +9,7 @@ namespace MelviRix.Data.Provider.Tests
     public class FastModeTests
     {
         [Fact]
-        public void J10_FastModeKeepsRawShortsScaledAndFloatScans()
+        public void FastModeKeepsRawShortsScaledAndFloatScans()
         {
             var provider = new MemDataProvider(Tags(0x0404, 0x0404), 0, Origin, 1.0, 10000, false, true);
             short[] raw = Enumerable.Range(0, 3500).Select(i => (short)i).ToArray();

@@ -17,7 +17,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J13_GeneratorFillsTheWavesWithAlarmsAndAbnormalStatusBlocks()
+        public void GeneratorFillsTheWavesWithAlarmsAndAbnormalStatusBlocks()
         {
             var generator = new DataProviderGenerator();
 
@@ -58,7 +58,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J14_HelpersCheckReadinessCutScansAndStepTime()
+        public void HelpersCheckReadinessCutScansAndStepTime()
         {
             IDataProvider provider = new DataProviderGenerator().GenerateData(WaveType.Slope, 1, true, false, 10, Origin, 20, 0, 100, 1.0);
             IDataProvider unset = DataProviderHelper.ConstructDataProvider(new List<ChannelInfo> { new ChannelInfo() }, 1.0);

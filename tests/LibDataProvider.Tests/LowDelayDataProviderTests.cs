@@ -18,7 +18,7 @@ namespace MelviRix.Data.Provider.Tests
         [InlineData(true, 3)]
         [InlineData(false, 3)]
         [InlineData(true, 5)]
-        public void J11_LowDelayGivesTheSameDataAndScansAsMemDataProvider(bool scanBuffer, int concurrentAppend)
+        public void LowDelayGivesTheSameDataAndScansAsMemDataProvider(bool scanBuffer, int concurrentAppend)
         {
             var tags = Tags(0x0002, 0x0802, 0x0004, 0x0804, 0x0404, 0x0408);
             var low = new LowDelayDataProvider(tags, 0, Origin, 1.0, 1000, true, scanBuffer, concurrentAppend);

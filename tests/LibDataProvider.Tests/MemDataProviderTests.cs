@@ -44,7 +44,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J1_BuildsOneChannelPerKnownTagTypeAndRoundsMaxDataNum()
+        public void BuildsOneChannelPerKnownTagTypeAndRoundsMaxDataNum()
         {
             int[] types = { 0x1801, 0x0002, 0x0802, 0x0004, 0x0804, 0x0404, 0x0408, 0x0102, 0x0902, 0x0104, 0x0904, 0x0504, 0x0508, 0x0604 };
 
@@ -67,7 +67,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J1_ConstructDataProviderMapsChannelTypesAndKeepsStatusFlag()
+        public void ConstructDataProviderMapsChannelTypesAndKeepsStatusFlag()
         {
             var channels = new List<ChannelInfo>
             {
@@ -101,7 +101,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J2_AppendedScansReadBackPerType()
+        public void AppendedScansReadBackPerType()
         {
             var tags = new List<TagInfo> { Tag(0x1801), Tag(0x0002, 1), Tag(0x0802, 2), Tag(0x0004, 3), Tag(0x0804, 1), Tag(0x0404), Tag(0x0408) };
             var provider = new MemDataProvider(tags, 10, Origin, 0.5);
@@ -140,7 +140,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J3_MissingNumbersReadBackAsNodata()
+        public void MissingNumbersReadBackAsNodata()
         {
             var provider = Provider(1, n => 5);
 
@@ -159,7 +159,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J4_StatisticsMatchThePlainPointsOverShortAndCompressedRanges()
+        public void StatisticsMatchThePlainPointsOverShortAndCompressedRanges()
         {
             var provider = Provider(400, n => (short)((n * 37) % 400 - 200));
 
@@ -240,7 +240,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J5_RisingAlarmBitSetsTheHoldAndAckClearsIt()
+        public void RisingAlarmBitSetsTheHoldAndAckClearsIt()
         {
             ushort[] alarms = { 0, 1, 1, 1, 3 };
             var provider = Provider(3, n => 0, n => alarms[n]);
@@ -258,7 +258,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J6_UpdatedPointsChangeInPlaceAndMinMaxFollows()
+        public void UpdatedPointsChangeInPlaceAndMinMaxFollows()
         {
             var provider = Provider(300, n => (short)n);
 
@@ -275,7 +275,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J7_OldDataIsReleasedInStepsUnlessABarricadeHoldsIt()
+        public void OldDataIsReleasedInStepsUnlessABarricadeHoldsIt()
         {
             var provider = Provider(1000, n => (short)n, maxDataNum: 1000);
             byte[] one = Scan(Ok, (short)1, Ok, 1f);
@@ -300,7 +300,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J8_ACopiedRangeMergesIntoAnEmptyProvider()
+        public void ACopiedRangeMergesIntoAnEmptyProvider()
         {
             var source = Provider(300, n => (short)(n * 3), n => (ushort)(n % 4));
 
@@ -319,7 +319,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J9_MarksAreAddedReplacedReadAndDeleted()
+        public void MarksAreAddedReplacedReadAndDeleted()
         {
             var provider = Provider(100, n => 0);
 
@@ -338,7 +338,7 @@ namespace MelviRix.Data.Provider.Tests
         }
 
         [Fact]
-        public void J15_ASerializedProviderReadsBackTheSameData()
+        public void ASerializedProviderReadsBackTheSameData()
         {
             var source = Provider(250, n => (short)(n - 100), n => (ushort)(n % 3));
             source.AppendMark(new DataMark { MarkNo = 1, dataNo = 7, groupMask = 4 });

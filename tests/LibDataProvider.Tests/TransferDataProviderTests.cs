@@ -9,7 +9,7 @@ namespace MelviRix.Data.Provider.Tests
     public class TransferDataProviderTests
     {
         [Fact]
-        public void J12_TransferKeepsScansAndALackScanMergesAsNodata()
+        public void TransferKeepsScansAndALackScanMergesAsNodata()
         {
             var tags = Tags(0x0004, 0x0404);
             var transfer = new TransferDataProvider(tags, 0, Origin, 1.0, 100);
