@@ -876,7 +876,7 @@ namespace MelviRix.Data.Provider
                     }
                 }
 
-                System.Diagnostics.Trace.WriteLine(string.Format(
+                Trace.WriteLine(string.Format(
                     "Append lack data through shortcut, pre originNo: {0}, new originNo: {1}, pre originTime: {2}, new originTime: {3}.",
                     originNo, newNo, originTime, newTime));
 
@@ -1063,9 +1063,9 @@ namespace MelviRix.Data.Provider
         }
         #endregion
 
-        static System.Type[] GetTypes()
+        static Type[] GetTypes()
         {
-            return new System.Type[] { typeof(ChannelData<T>) };
+            return new Type[] { typeof(ChannelData<T>) };
         }
 
         #region 기본적인 정보 추출

@@ -936,7 +936,7 @@ namespace MelviRix.Data.Provider
         {
             const int CHANNEL_STEP_SIZE = 1000;
 
-            Int32 baseSize = 1000;
+            Int32 baseSize = CHANNEL_STEP_SIZE;
 
             if (fastMode)
             {
